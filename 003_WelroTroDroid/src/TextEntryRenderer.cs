@@ -5,11 +5,11 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using WelroTro.Droid;
 
-[assembly: ExportRenderer(typeof(WelroTro.IEntry.CustomEntry), typeof(TextEntryRenderer))]
+[assembly: ExportRenderer(typeof(WelroTro.Controls.TextEntry), typeof(TextEntryRenderer))]
 namespace WelroTro.Droid
 {
 	/// <summary>
-	/// Renders every CustomEntry with its native Android control; only the background colour is
+	/// Renders every TextEntry with its native Android control; only the background colour is
 	/// changed.
 	/// </summary>
 	public class TextEntryRenderer : Xamarin.Forms.Platform.Android.EntryRenderer

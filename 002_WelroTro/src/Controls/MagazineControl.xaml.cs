@@ -55,12 +55,12 @@ namespace WelroTro.Controls
 		}
 
 		/// <summary>
-		/// This overload leaves Item null and Position 0, so LoadImage, OpenMagazine and
-		/// DownloadMagazine need the other one.
+		/// This overload leaves Position 0.
 		/// </summary>
 		public MagazineControl(RSSItem item)
 		{
 			InitializeComponent();
+			Item = item;
 			this.lblTitle.Text = item.Title;
 		}
 

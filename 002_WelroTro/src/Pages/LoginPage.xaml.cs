@@ -9,6 +9,9 @@ namespace WelroTro.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoginPage : ContentPage
     {
+        double width = 0;
+        double height = 0;
+
         public LoginPage()
         {
             InitializeComponent();
@@ -109,6 +112,18 @@ namespace WelroTro.Pages
             {
                 placeholder.IsVisible = true;
                 password.IsVisible = false;
+            }
+        }
+
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            base.OnSizeAllocated(width, height);
+
+            if (this.width != width || this.height != height)
+            {
+                this.width = width;
+                this.height = height;
+                ChangeOrientation(width, height);
             }
         }
 

@@ -90,6 +90,7 @@ namespace WelroTro.Pages
                         MagazineControl control = new MagazineControl(i, currentPosition);
                         controls.Add(control);
                         control.OpenMagIssueClicked += OpenMagIssueClicked;
+                        control.ImageLoaded += OnImageLoaded;
                         control.LoadImage();
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -123,6 +124,7 @@ namespace WelroTro.Pages
                     MagazineControl control = new MagazineControl(i, pos);
                     controls.Add(control);
                     control.OpenMagIssueClicked += OpenMagIssueClicked;
+                    control.ImageLoaded += OnImageLoaded;
                     control.LoadImage();
 
                     // Awaiting the UI-thread add keeps tiles appearing in feed order before isBusy

@@ -173,6 +173,7 @@ namespace WelroTro.Pages
 					var control = new MagazineControl(item, currentPosition);
 					controls.Add(control);
 					control.OpenMagIssueClicked += OpenMagIssueClicked;
+					control.ImageLoaded += OnImageLoaded;
 					control.LoadImage();
 
 					Device.BeginInvokeOnMainThread(() =>
@@ -207,6 +208,7 @@ namespace WelroTro.Pages
 					var control = new MagazineControl(item, pos);
 					controls.Add(control);
 					control.OpenMagIssueClicked += OpenMagIssueClicked;
+					control.ImageLoaded += OnImageLoaded;
 					control.LoadImage();
 
 					await Device.InvokeOnMainThreadAsync(() =>
