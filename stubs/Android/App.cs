@@ -38,7 +38,8 @@ namespace Android.App
 			var previous = Current;
 			var activity = (Activity)Activator.CreateInstance(type);
 			Current = activity;
-			previous?.OnStop();
+			if (previous?.IsFinishing == false)
+				previous.OnStop();
 			activity.OnCreate(null);
 			return activity;
 		}
@@ -131,7 +132,7 @@ namespace Android.OS
 			var deadline = DateTime.UtcNow.AddMilliseconds(milliseconds);
 			while (DateTime.UtcNow < deadline)
 			{
-				if (queue.TryTake(out var action, 50))
+				if (queue.TryTake(out var action, Volatile.Read(ref pending) > 0 ? 50 : 0))
 					action();
 				else if (Volatile.Read(ref pending) <= 0)
 					return;

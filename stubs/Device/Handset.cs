@@ -49,7 +49,9 @@ namespace StandInDevice
 		/// <summary>Starts the app as Android does, keeping its files in dataDir.</summary>
 		public Handset(string dataDir)
 		{
+			Android.App.Activity.Current?.Finish();
 			Looper.Prepare();
+			Application.ClearCurrent();
 			Android.Content.Context.FilesDir = dataDir;
 			Forms.ScreenSize = new Size(360, 640);
 			Launcher.Opened.Clear();
@@ -65,6 +67,7 @@ namespace StandInDevice
 			var words = line.Trim().Split(new[] { ' ' }, 3);
 			try
 			{
+				Settle();
 				var output = Command(words);
 				Settle();
 				return output;
