@@ -74,7 +74,7 @@ namespace StandInDevice
 			}
 			catch (Exception e)
 			{
-				return $"error: {e.GetBaseException()}\n";
+				return $"error: {e.GetBaseException().Message}\n";
 			}
 		}
 
