@@ -126,11 +126,20 @@ namespace WelroTro.Tests
 		}
 
 		[Fact]
-		public async Task GetArticleContent2_TakesTheVideoIdFromAYoutubeComLink()
+		public async Task GetArticleContent2_TakesTheVideoIdFromEmbedShortAndWatchLinks_NotFromClosingTags()
 		{
-			var page = Own("video.html", "<div><div id=\"video-area\"><iframe src=\"https://www.youtube.com/watch?v=Zy9_k\"></iframe></div></div>");
+			var pages = new[]
+			{
+				("Kq3_dT9-x1", "<div class=\"video-responsive\"><iframe width=\"560\" height=\"315\" src=\"https://www.youtube.com/embed/Kq3_dT9-x1\" frameborder=\"0\" allowfullscreen></iframe></div>"),
+				("Ab_1-c", "<div id=\"video-area\"><iframe src=\"https://youtu.be/Ab_1-c\"></iframe></div>"),
+				("Zy9_k", "<div id=\"video-area\"><a href=\"https://www.youtube.com/watch?v=Zy9_k\">Watch</a></div>"),
+			};
 
-			Assert.Contains("<div class=\"yt\">Zy9_k</div>", await new ArticleReader().GetArticleContent2(page, Template));
+			foreach (var (id, video) in pages)
+			{
+				var page = Own(id + ".html", "<div>" + video + "</div>");
+				Assert.Contains("<div class=\"yt\">" + id + "</div>", await new ArticleReader().GetArticleContent2(page, Template));
+			}
 		}
 	}
 }

@@ -143,7 +143,7 @@ namespace SELNONO.Apps.Core.Data
 			{
                     // The first pattern accepts "youtu.be/" and "youtube/"; the id is group 1, up
                     // to the first character outside letters, digits, '-' and '_'.
-                    var x = Regex.Match(video.FirstOrDefault().InnerHtml, @"youtu(?:\.be|be)/(?:.*v(?:/|=)|(?:.*/)?)([a-zA-Z0-9-_]+)");
+                    var x = Regex.Match(video.FirstOrDefault().InnerHtml, @"youtu(?:\.be|be)/(?:[^""'<>\s]*v(?:/|=)|(?:[^""'<>\s]*/)?)([a-zA-Z0-9-_]+)");
                     if (x.Success)
 					{
                         var youtubeId = x.Groups[1].Value;
@@ -155,7 +155,7 @@ namespace SELNONO.Apps.Core.Data
                     }
                     else {
                         // Fallback pattern also accepting "youtube.com/".
-                        x = Regex.Match(video.FirstOrDefault().InnerHtml, @"youtu(?:\.be|be\.com)/(?:.*v(?:/|=)|(?:.*/)?)([a-zA-Z0-9-_]+)");
+                        x = Regex.Match(video.FirstOrDefault().InnerHtml, @"youtu(?:\.be|be\.com)/(?:[^""'<>\s]*v(?:/|=)|(?:[^""'<>\s]*/)?)([a-zA-Z0-9-_]+)");
 						if (x.Success)
                         {
                             var youtubeId = x.Groups[1].Value;
