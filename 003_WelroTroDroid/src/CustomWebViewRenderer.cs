@@ -66,6 +66,9 @@ namespace WelroTro.Droid
                 var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url);
                 
                 _renderer.ElementController.SendNavigating(args);
+                // A handler that cancels the navigation keeps the address out of the web view.
+                if (args.Cancel)
+                    view.StopLoading();
             }
 
             /// <summary>

@@ -115,6 +115,7 @@ namespace Android.Webkit
 		}
 
 		WebViewClient webViewClient = new WebViewClient();
+		bool stopped;
 
 		public WebSettings Settings { get; } = new WebSettings();
 
@@ -128,11 +129,17 @@ namespace Android.Webkit
 
 		public void SetWebViewClient(WebViewClient client) => webViewClient = client;
 
+		/// <summary>Stops the load whose OnPageStarted is running: the page is not fetched or shown.</summary>
+		public void StopLoading() => stopped = true;
+
 		public async void LoadUrl(string url)
 		{
 			await Task.Yield();
 			var request = new Request { Url = new Net.Uri(url) };
+			stopped = false;
 			webViewClient.OnPageStarted(this, url, null);
+			if (stopped)
+				return;
 			string html;
 			try
 			{

@@ -95,7 +95,7 @@ namespace WelroTro.Tests
 		[Fact]
 		public void Login_Wrong_ShowsTheError_WhoseTapMailsSupport()
 		{
-			Start().LogIn("wrong").Do("enter", "entry \"*****\"");
+			Start().LogIn("YOUR_PASSWORD").Do("enter", "entry \"****");
 			Assert.StartsWith("== LoginPage", Screen);
 
 			Do("tap", "Invalid login");
@@ -192,6 +192,7 @@ namespace WelroTro.Tests
 			Assert.Equal(new Uri(Rifleman + "issue.pdf"), Launcher.Opened.Single());
 			Do("tap", "Read the PDF");
 			Assert.Equal(2, Launcher.Opened.Count(u => u == new Uri(Rifleman + "issue.pdf")));
+			Assert.Contains($"web {Rifleman}index.html", Screen);
 			device.Run("back");
 			Assert.StartsWith("== MagNav", Screen);
 		}

@@ -28,6 +28,8 @@ namespace WelroTro.Tests
 
 			var failed = new RssReader().ReadFeed(Site + "/news/missing.xml").Single();
 			Assert.Equal("Cannot connect to server.", failed.Title);
+			var noEnclosure = Own("rss.xml", "<rss><channel><item><title>T</title><description>d</description><pubDate>Fri, 01 Jan 2021 00:00:00 GMT</pubDate><link>http://x</link></item></channel></rss>");
+			Assert.Equal("Cannot connect to server.", new RssReader().ReadFeed(noEnclosure).Single().Title);
 		}
 
 		[Fact]
@@ -57,6 +59,9 @@ namespace WelroTro.Tests
 			Assert.Equal(3, paged.PageCount);
 			Assert.Equal(1, paged.CurrentPage);
 			Assert.Equal("American Hunter June 2021", paged.Results[0].Title);
+
+			var badDate = Own("media.xml", "<rss xmlns:media=\"http://search.yahoo.com/mrss/\"><channel><item><title>March 2021</title><pubDate>soon</pubDate><link>http://x/3</link><enclosure url=\"http://x/3.png\" /><media:content url=\"http://x/3.pdf\" /></item></channel></rss>");
+			Assert.Equal("Cannot connect to server.", new RssReader().GetPagedMediaFeed(badDate, 20).Results.Single().Title);
 		}
 
 		[Fact]
@@ -76,11 +81,12 @@ namespace WelroTro.Tests
 		}
 
 		[Fact]
-		public async Task RefreshData_IsFalseOnAnUnchangedFeed_TrueOnANewItem()
+		public async Task RefreshData_IsTrueOnAFirstLoad_FalseOnAnUnchangedFeed_TrueOnANewItem()
 		{
 			const string item = "<item><title>{0}</title><description>d</description><pubDate>{1}</pubDate><link>http://x</link><enclosure url=\"http://x.png\" /></item>";
 			var one = string.Format(item, "Older", "Fri, 01 Jan 2021 00:00:00 GMT");
 			Settings.RssUrl = Own("news.xml", "<rss><channel>" + one + "</channel></rss>");
+			Assert.True(new DataSource().RefreshData());
 			var source = new DataSource();
 			await source.GetItemsAsync(0, 10);
 

@@ -67,14 +67,13 @@ namespace SELNONO.Apps.Core.Data
 
 			//append site url to media src
 			foreach (var media in document.DocumentNode.Descendants()
-				.Where(d => d.Attributes.Contains("src") && d.Attributes.Contains("src") && d.Attributes["src"].Value.StartsWith("/")))
+				.Where(d => d.Attributes.Contains("src") && d.Attributes.Contains("src") && d.Attributes["src"].Value.StartsWith("/") && !d.Attributes["src"].Value.StartsWith("//")))
 			{
-				// Root-relative paths only; protocol-relative "//host" values also start with "/"
-				// and get SiteUrl prefixed too.
+				// Root-relative paths only; protocol-relative "//host" values are left as they are.
 				media.Attributes["src"].Value = Settings.SiteUrl + media.Attributes["src"].Value;
 			}
 			foreach (var media in document.DocumentNode.Descendants()
-				.Where(d => d.Attributes.Contains("href") && d.Attributes["href"].Value.StartsWith("/")))
+				.Where(d => d.Attributes.Contains("href") && d.Attributes["href"].Value.StartsWith("/") && !d.Attributes["href"].Value.StartsWith("//")))
 			{
                 try
                 {
@@ -115,11 +114,11 @@ namespace SELNONO.Apps.Core.Data
 			{
 				// When data-src is root-relative only data-src is rewritten, and src is left as it
 				// is.
-				if (media.Attributes.Contains("data-src") && media.Attributes["data-src"].Value.StartsWith("/"))
+				if (media.Attributes.Contains("data-src") && media.Attributes["data-src"].Value.StartsWith("/") && !media.Attributes["data-src"].Value.StartsWith("//"))
 				{
 					media.Attributes["data-src"].Value = Settings.SiteUrl + media.Attributes["data-src"].Value;
 				}
-				else 	if (media.Attributes["src"].Value.StartsWith("/"))
+				else 	if (media.Attributes["src"].Value.StartsWith("/") && !media.Attributes["src"].Value.StartsWith("//"))
 				{
 					media.Attributes["src"].Value = Settings.SiteUrl + media.Attributes["src"].Value;
 				}
@@ -172,6 +171,10 @@ namespace SELNONO.Apps.Core.Data
 			{
 				return "<p>Cannot connect to server. Please check internet connection.</p>";
 			}
+			finally
+			{
+				c.Dispose();
+			}
 		}
 
 
@@ -207,7 +210,7 @@ namespace SELNONO.Apps.Core.Data
 						if (item.Attributes["style"] != null)
 						{
 							item.Attributes["style"].Value = "";
-							item.Attributes.Add("class", "full-width");
+							item.SetAttributeValue("class", "full-width");
 						}
 					}
 
@@ -256,6 +259,10 @@ namespace SELNONO.Apps.Core.Data
 			catch (Exception ex)
 			{
 				return "<p>Cannot connect to server. Please check internet connection.</p>";
+			}
+			finally
+			{
+				c.Dispose();
 			}
 		}
 	}

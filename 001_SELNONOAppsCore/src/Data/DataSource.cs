@@ -26,13 +26,11 @@ namespace SELNONO.Apps.Core.Data
             var original = _items;
             isLoading = true;
             RssReader reader = new RssReader();
-            // ReadFeed can return a lazy query, so each enumeration of _items may reread the
-            // parsed document.
             _items = reader.ReadFeed(feedUrl).OrderByDescending(a => a.PubDate); ;
             isLoading = false;
-            // Throws if no earlier load exists, since original is null; an empty feed also throws
-            // on Title.
-            if (_items.FirstOrDefault().Title == original.FirstOrDefault().Title && _items.LastOrDefault().Title == original.LastOrDefault().Title)
+            // With no earlier load every title compares with null, so only an empty feed counts as
+            // unchanged.
+            if (_items.FirstOrDefault()?.Title == original?.FirstOrDefault()?.Title && _items.LastOrDefault()?.Title == original?.LastOrDefault()?.Title)
                 return false;
 
             return true;

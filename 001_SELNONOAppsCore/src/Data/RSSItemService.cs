@@ -37,9 +37,6 @@ namespace SELNONO.Apps.Core.Data
                 var collection = from item in items
                                  select new RSSItem
                                  {
-                                     // Exceptions from missing elements or bad dates in the
-                                     // projection surface when the result is enumerated, outside
-                                     // this try.
                                      Title = WebUtility.HtmlDecode(item.Element("title").Value),
                                      Description = WebUtility.HtmlDecode(item.Element("description").Value + (item.Element("description").Value.EndsWith(".") ? ".." : "...")),
                                      PubDate = DateTime.Parse(item.Element("pubDate").Value),
@@ -48,7 +45,7 @@ namespace SELNONO.Apps.Core.Data
 									 ImageUrl = item.Element("enclosure").Attribute("url").Value
 								 };
 
-                posts = collection;
+                posts = collection.ToList();
             }
             catch (Exception)
             {
@@ -85,7 +82,7 @@ namespace SELNONO.Apps.Core.Data
                                  };
 
 
-                posts = collection;
+                posts = collection.ToList();
             }
             catch (Exception)
             {
@@ -124,7 +121,7 @@ namespace SELNONO.Apps.Core.Data
                                  };
 
 
-                posts = collection;
+                posts = collection.ToList();
             }
             catch (Exception)
             {
@@ -136,8 +133,6 @@ namespace SELNONO.Apps.Core.Data
 
 
 			var paginatedResult = new PagedResult<RSSItem>();
-			// Enumerating posts here evaluates the query, so parse errors thrown now are not
-			// caught above.
 			paginatedResult.TotalCount = posts.Count();
             paginatedResult.CurrentPage = 1;
             paginatedResult.PageSize = pageSize;

@@ -44,7 +44,7 @@ namespace WelroTro.Pages
 
         async void HandleLogin_Clicked(object sender, EventArgs e)
         {
-            if (userName.Text.ToLower() == "your_user_name" && password.Text.ToLower() == "your_password")
+            if (userName.Text.ToLower() == "your_user_name" && password.Text == "your_password")
             {
                 Application.Current.Properties["isLoggedIn"] = true;
                 await Login();
@@ -58,7 +58,7 @@ namespace WelroTro.Pages
         //Login with return on Ipad
         async void Handle_Completed(object sender, EventArgs e)
         {
-            if (userName.Text.ToLower() == "your_user_name" && password.Text.ToLower() == "your_password")
+            if (userName.Text.ToLower() == "your_user_name" && password.Text == "your_password")
             {
                 Application.Current.Properties["isLoggedIn"] = true;
                 await Login();

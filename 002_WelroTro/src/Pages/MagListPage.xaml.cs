@@ -89,7 +89,7 @@ namespace WelroTro.Pages
                         i.Title = m1[0].Value;
                         MagazineControl control = new MagazineControl(i, currentPosition);
                         controls.Add(control);
-                        control.OpenMagIssueClicked += OpenMagIssueClicked;
+                        control.OpenMagIssueClicked += OpenMagazineIssue;
                         control.ImageLoaded += OnImageLoaded;
                         control.LoadImage();
                         Device.BeginInvokeOnMainThread(() =>
@@ -123,7 +123,7 @@ namespace WelroTro.Pages
                     i.Title = m1[0].Value;
                     MagazineControl control = new MagazineControl(i, pos);
                     controls.Add(control);
-                    control.OpenMagIssueClicked += OpenMagIssueClicked;
+                    control.OpenMagIssueClicked += OpenMagazineIssue;
                     control.ImageLoaded += OnImageLoaded;
                     control.LoadImage();
 

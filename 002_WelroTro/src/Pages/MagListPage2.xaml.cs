@@ -32,12 +32,14 @@ namespace WelroTro.Pages
 
         protected override void OnSizeAllocated(double width, double height)
         {
-            // OnSizeAllocated can repeat with the same size; the stored values change only when
-            // the size differs.
+            // OnSizeAllocated can repeat with the same size; the stored values change and the
+            // orientation is re-applied only when the size differs.
             if (this.width != width || this.height != height)
             {
                 this.width = width;
                 this.height = height;
+
+                ChangeOrientation(width, height);
             }
 
             base.OnSizeAllocated(width, height);

@@ -172,7 +172,7 @@ namespace WelroTro.Pages
 					item.Title = matches[0].Value;
 					var control = new MagazineControl(item, currentPosition);
 					controls.Add(control);
-					control.OpenMagIssueClicked += OpenMagIssueClicked;
+					control.OpenMagIssueClicked += OpenMagazineIssue;
 					control.ImageLoaded += OnImageLoaded;
 					control.LoadImage();
 
@@ -207,7 +207,7 @@ namespace WelroTro.Pages
 					item.Title = matches[0].Value;
 					var control = new MagazineControl(item, pos);
 					controls.Add(control);
-					control.OpenMagIssueClicked += OpenMagIssueClicked;
+					control.OpenMagIssueClicked += OpenMagazineIssue;
 					control.ImageLoaded += OnImageLoaded;
 					control.LoadImage();
 
