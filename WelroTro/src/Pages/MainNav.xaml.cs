@@ -1,19 +1,18 @@
-#pragma warning disable 1591
-
+using WelroTro.ViewModels;
 using Xamarin.Forms;
 
 namespace WelroTro.Pages {
-    public partial class MainNav : global::Xamarin.Forms.ContentPage {
+    public partial class MainNav : ContentPage {
         private double width;
         private double height;
         
         public MainNav() {
             this.InitializeComponent();
-            this.BindingContext = new global::WelroTro.ViewModels.BaseViewModel(false, Navigation);
+            this.BindingContext = new BaseViewModel(false, Navigation);
         }
         
         protected async void OpenArchive(object sender, System.EventArgs args) {
-            var tappedEvent = (args as Xamarin.Forms.TappedEventArgs);
+            var tappedEvent = args as TappedEventArgs;
             await Navigation.PushAsync(new MagNav(tappedEvent.Parameter.ToString()));
         }
 
@@ -36,15 +35,15 @@ namespace WelroTro.Pages {
 				Magazines.Orientation = StackOrientation.Vertical;
 				Magazines1.Orientation = StackOrientation.Vertical;
 
-				if(Device.Idiom != TargetIdiom.Tablet && Device.RuntimePlatform == "iOS"){
+				if(Device.Idiom != TargetIdiom.Tablet && Device.RuntimePlatform == Device.iOS){
 					this.Padding = new Thickness(0, 20, 0, 0);
 				}
 
-				if(Device.Idiom == TargetIdiom.Tablet && Device.RuntimePlatform == "iOS"){
+				if(Device.Idiom == TargetIdiom.Tablet && Device.RuntimePlatform == Device.iOS){
 					ResizeMenu(150);
 				}
 
-				if(Device.RuntimePlatform == "Android")
+				if(Device.RuntimePlatform == Device.Android)
 				{
 					if (width < 480)
 					{
@@ -62,11 +61,11 @@ namespace WelroTro.Pages {
 				Magazines.Orientation = StackOrientation.Horizontal;
 				Magazines1.Orientation = StackOrientation.Horizontal;
 
-				if(Device.Idiom != TargetIdiom.Tablet && Device.RuntimePlatform == "iOS"){
+				if(Device.Idiom != TargetIdiom.Tablet && Device.RuntimePlatform == Device.iOS){
 					this.Padding = new Thickness(0, 47, 0, 0);
 				}
 
-				if(Device.RuntimePlatform == "Android")
+				if(Device.RuntimePlatform == Device.Android)
 				{
 					if (height < 480)
 					{
