@@ -93,7 +93,7 @@ namespace SELNONO.Apps.Core.Data
 		/// </summary>
 		public async Task<string> GetArticleContent2(string url, string youtubeTemplate)
 		{
-			var c = new HttpClient(new HttpClientHandler
+			var client = new HttpClient(new HttpClientHandler
 			{
 				AllowAutoRedirect = true,
 				UseCookies = false
@@ -102,7 +102,7 @@ namespace SELNONO.Apps.Core.Data
 			try
 			{
 
-			var html = await c.GetStringAsync(url).ConfigureAwait(false);
+			var html = await client.GetStringAsync(url).ConfigureAwait(false);
 
             var document = LoadDocument(html);
 				
@@ -125,9 +125,9 @@ namespace SELNONO.Apps.Core.Data
 				// The copy is inserted before the image's parent and the original removed, so the
 				// image becomes a sibling of its old wrapper. An image with no grandparent throws
 				// and ends in the error paragraph.
-				var newhtml = document.CreateElement("img");
-				newhtml.CopyFrom(media);
-				media.ParentNode.ParentNode.InsertBefore(newhtml, media.ParentNode);
+				var copy = document.CreateElement("img");
+				copy.CopyFrom(media);
+				media.ParentNode.ParentNode.InsertBefore(copy, media.ParentNode);
 					media.ParentNode.RemoveChild(media);
 			}
 			var img = document.DocumentNode.Descendants("div")
@@ -142,10 +142,10 @@ namespace SELNONO.Apps.Core.Data
 			{
                     // The first pattern accepts "youtu.be/" and "youtube/"; the id is group 1, up
                     // to the first character outside letters, digits, '-' and '_'.
-                    var x = Regex.Match(video.FirstOrDefault().InnerHtml, @"youtu(?:\.be|be)/(?:[^""'<>\s]*v(?:/|=)|(?:[^""'<>\s]*/)?)([a-zA-Z0-9-_]+)");
-                    if (x.Success)
+                    var match = Regex.Match(video.FirstOrDefault().InnerHtml, @"youtu(?:\.be|be)/(?:[^""'<>\s]*v(?:/|=)|(?:[^""'<>\s]*/)?)([a-zA-Z0-9-_]+)");
+                    if (match.Success)
 					{
-                        var youtubeId = x.Groups[1].Value;
+                        var youtubeId = match.Groups[1].Value;
 
 						// HtmlNode.CreateNode returns a single node, so the template should have
 						// one root element.
@@ -154,10 +154,10 @@ namespace SELNONO.Apps.Core.Data
                     }
                     else {
                         // Fallback pattern also accepting "youtube.com/".
-                        x = Regex.Match(video.FirstOrDefault().InnerHtml, @"youtu(?:\.be|be\.com)/(?:[^""'<>\s]*v(?:/|=)|(?:[^""'<>\s]*/)?)([a-zA-Z0-9-_]+)");
-						if (x.Success)
+                        match = Regex.Match(video.FirstOrDefault().InnerHtml, @"youtu(?:\.be|be\.com)/(?:[^""'<>\s]*v(?:/|=)|(?:[^""'<>\s]*/)?)([a-zA-Z0-9-_]+)");
+						if (match.Success)
                         {
-                            var youtubeId = x.Groups[1].Value;
+                            var youtubeId = match.Groups[1].Value;
 
                             var newNode = HtmlNode.CreateNode(youtubeTemplate.Replace("{{ytId}}", youtubeId));
                             video.FirstOrDefault().ParentNode.ReplaceChild(newNode, video.FirstOrDefault());
@@ -167,13 +167,13 @@ namespace SELNONO.Apps.Core.Data
 
 			return document.DocumentNode.OuterHtml;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				return "<p>Cannot connect to server. Please check internet connection.</p>";
 			}
 			finally
 			{
-				c.Dispose();
+				client.Dispose();
 			}
 		}
 
@@ -185,7 +185,7 @@ namespace SELNONO.Apps.Core.Data
 		/// </summary>
 		public async Task<string> GetArticleContent(string url)
 		{
-			var c = new HttpClient(new HttpClientHandler
+			var client = new HttpClient(new HttpClientHandler
 			{
 				AllowAutoRedirect = true,
 				UseCookies = false
@@ -193,7 +193,7 @@ namespace SELNONO.Apps.Core.Data
 
 			try {
 
-					var html = await c.GetStringAsync(url).ConfigureAwait(false);
+					var html = await client.GetStringAsync(url).ConfigureAwait(false);
 
 					var document = new HtmlDocument();
 					document.LoadHtml(html);
@@ -217,7 +217,7 @@ namespace SELNONO.Apps.Core.Data
 					var h1title = document.DocumentNode.Descendants("h1")
 						.Where(d => d.Attributes.Contains("class") && d.Attributes["class"].Value.Contains("header-no-marquee"));
 
-					var content = document.DocumentNode.Descendants("p")
+					var byLine = document.DocumentNode.Descendants("p")
 						.Where(d => d.Attributes.Contains("class") && d.Attributes["class"].Value.Contains("by-line"));
 
 					var img = document.DocumentNode.Descendants("div")
@@ -236,8 +236,8 @@ namespace SELNONO.Apps.Core.Data
 						result += h1title.First().OuterHtml;
 					}
 
-					if (content.Any())
-						result += content.First().OuterHtml;
+					if (byLine.Any())
+						result += byLine.First().OuterHtml;
 
 					// The main image container is looked up but nothing is added to the result.
 					if (img.Any())
@@ -256,13 +256,13 @@ namespace SELNONO.Apps.Core.Data
 
 					return result;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 				return "<p>Cannot connect to server. Please check internet connection.</p>";
 			}
 			finally
 			{
-				c.Dispose();
+				client.Dispose();
 			}
 		}
 	}

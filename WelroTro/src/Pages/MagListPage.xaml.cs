@@ -79,15 +79,15 @@ namespace WelroTro.Pages
                // Page 1 takes items 0 to 39; a page past the end yields an empty sequence and adds
                // nothing.
                var results = PagedResult.Results.Skip((Page -1)* pageSize).Take(pageSize);
-                foreach (RSSItem i in results)
+                foreach (RSSItem item in results)
                 {
                     // Only items whose title contains a month and a year from 1970 to 2999 become
                     // tiles, and the title is cut down to that text, such as "March 2021".
-                    MatchCollection m1 = Regex.Matches(i.Title, exp);
-                    if (m1.Count > 0)
+                    MatchCollection matches = Regex.Matches(item.Title, exp);
+                    if (matches.Count > 0)
                     {
-                        i.Title = m1[0].Value;
-                        MagazineControl control = new MagazineControl(i, currentPosition);
+                        item.Title = matches[0].Value;
+                        MagazineControl control = new MagazineControl(item, currentPosition);
                         controls.Add(control);
                         control.OpenMagIssueClicked += OpenMagazineIssue;
                         control.ImageLoaded += OnImageLoaded;
@@ -111,17 +111,17 @@ namespace WelroTro.Pages
             string exp = @"\b(?:Jan(?:uary)?|Feb(?:ruary)?|Mar(?:ch)?|Apr(?:il)?|May|Jun(?:e)?|Jul(?:y)?|Aug(?:ust)?|Sep(?:tember)?|Oct(?:ober)?|(Nov|Dec)(?:ember)?) (?:19[7-9]\d|2\d{3})(?=\D|$)";
 
             var results = PagedResult.Results.Skip((page - 1) * pageSize).Take(pageSize);
-            foreach (RSSItem i in results)
+            foreach (RSSItem item in results)
             {
-                MatchCollection m1 = Regex.Matches(i.Title, exp);
-                if (m1.Count > 0)
+                MatchCollection matches = Regex.Matches(item.Title, exp);
+                if (matches.Count > 0)
                 {
                     // The position is taken before incrementing so each tile gets a distinct,
                     // increasing index across pages.
                     int pos = currentPosition;
                     currentPosition++;
-                    i.Title = m1[0].Value;
-                    MagazineControl control = new MagazineControl(i, pos);
+                    item.Title = matches[0].Value;
+                    MagazineControl control = new MagazineControl(item, pos);
                     controls.Add(control);
                     control.OpenMagIssueClicked += OpenMagazineIssue;
                     control.ImageLoaded += OnImageLoaded;
@@ -161,13 +161,13 @@ namespace WelroTro.Pages
 
          async void ScrollView_Scrolled(object sender, ScrolledEventArgs e)
         {
-            ScrollView s = sender as ScrollView;
-            double ccc = s.ContentSize.Height - s.Height;
+            ScrollView scrolled = sender as ScrollView;
+            double height = scrolled.ContentSize.Height - scrolled.Height;
 
-            if (ccc > e.ScrollY + 30 || lastScrollY == ccc)
+            if (height > e.ScrollY + 30 || lastScrollY == height)
                 return;
 
-            lastScrollY = ccc;
+            lastScrollY = height;
             // The handler is detached while a page loads so further scroll events during the await
             // cannot start a second LoadPage for the same bottom.
             scroll.Scrolled -= ScrollView_Scrolled;

@@ -32,7 +32,7 @@ namespace WelroTro.Pages
 
             // This runs before the connectivity check, so the notice label inside actWrapper is
             // visible when offline.
-            ShowActivitiy();
+            ShowActivity();
 
             PdfUrl = pdfUrl;
 
@@ -99,7 +99,7 @@ namespace WelroTro.Pages
             this.Navigation.PopModalAsync(true);
         }
 
-        void ShowActivitiy()
+        void ShowActivity()
         {
             actWrapper.IsVisible = true;
             actIndicator.IsRunning = true;

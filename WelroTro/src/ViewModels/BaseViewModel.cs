@@ -10,10 +10,10 @@ namespace WelroTro.ViewModels
         public Command NavigationBackCommand { get; set; }
         public INavigation Navigation { get; set; }
 
-        public BaseViewModel(bool canNavigateBack, INavigation navagation)
+        public BaseViewModel(bool canNavigateBack, INavigation navigation)
         {
             CanNavigateBack = canNavigateBack;
-            Navigation = navagation;
+            Navigation = navigation;
 
             // The key must be an absolute address, since the Uri constructor throws on a relative
             // or malformed string.
