@@ -67,7 +67,7 @@ namespace SELNONO.Apps.Core.Data
 
 			//append site url to media src
 			foreach (var media in document.DocumentNode.Descendants()
-				.Where(d => d.Attributes.Contains("src") && d.Attributes.Contains("src") && d.Attributes["src"].Value.StartsWith("/") && !d.Attributes["src"].Value.StartsWith("//")))
+				.Where(d => d.Attributes.Contains("src") && d.Attributes["src"].Value.StartsWith("/") && !d.Attributes["src"].Value.StartsWith("//")))
 			{
 				// Root-relative paths only; protocol-relative "//host" values are left as they are.
 				media.Attributes["src"].Value = Settings.SiteUrl + media.Attributes["src"].Value;
@@ -109,7 +109,7 @@ namespace SELNONO.Apps.Core.Data
 
 			// ToList is needed because the loop moves nodes in the tree while iterating.
 			foreach (var media in document.DocumentNode.Descendants("img")
-				.Where(d => d.Attributes.Contains("src") && d.Attributes.Contains("src"))
+				.Where(d => d.Attributes.Contains("src"))
 				.ToList())
 			{
 				// When data-src is root-relative only data-src is rewritten, and src is left as it

@@ -26,7 +26,7 @@ namespace SELNONO.Apps.Core.Data
             var original = _items;
             isLoading = true;
             RssReader reader = new RssReader();
-            _items = reader.ReadFeed(feedUrl).OrderByDescending(a => a.PubDate); ;
+            _items = reader.ReadFeed(feedUrl).OrderByDescending(a => a.PubDate);
             isLoading = false;
             // With no earlier load every title compares with null, so only an empty feed counts as
             // unchanged.

@@ -67,7 +67,6 @@ namespace SELNONO.Apps.Core.Data
 		{
             try {
                 XNamespace media = "http://search.yahoo.com/mrss/";
-                var ticks = DateTime.Now.ToFileTime();
                 var items = from item in XDocument.Load(url).Descendants("item") where item.Element("enclosure") != null && item.Element(media + "content")!=null select item;
                 var collection = from item in items
                                  select new RSSItem
@@ -106,7 +105,6 @@ namespace SELNONO.Apps.Core.Data
             try
             {
                 XNamespace media = "http://search.yahoo.com/mrss/";
-                var ticks = DateTime.Now.ToFileTime();
                 var items = from item in XDocument.Load(url).Descendants("item") where item.Element("enclosure") != null && item.Element(media + "content") != null select item;
                 var collection = from item in items
                                  select new RSSItem
@@ -136,7 +134,7 @@ namespace SELNONO.Apps.Core.Data
 			paginatedResult.TotalCount = posts.Count();
             paginatedResult.CurrentPage = 1;
             paginatedResult.PageSize = pageSize;
-            paginatedResult.PageCount = (int)Math.Ceiling((double)paginatedResult.TotalCount / (double)paginatedResult.PageSize);
+            paginatedResult.PageCount = (int)Math.Ceiling((double)paginatedResult.TotalCount / paginatedResult.PageSize);
 			paginatedResult.Results = posts.ToList();
             
 			return paginatedResult;

@@ -73,11 +73,11 @@ namespace WelroTro.Pages
         {
             if (password.Text != "PASSWORD" && password.Text != "" && userName.Text != "USER NAME" && userName.Text != "")
             {
-                imgLogin.Source = (ImageSource)"login_bckgrnd.png";
+                imgLogin.Source = "login_bckgrnd.png";
             }
             else
             {
-                imgLogin.Source = (ImageSource)"login_bckgrnd_dark.png";
+                imgLogin.Source = "login_bckgrnd_dark.png";
             }
         }
 

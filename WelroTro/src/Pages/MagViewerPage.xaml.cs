@@ -70,10 +70,7 @@ namespace WelroTro.Pages
                     if(e.Url.Contains("pdf"))
                     {
                         e.Cancel = true;
-                        if(e.Url.Contains("pdf"))
-                        {
-                            await Launcher.OpenAsync(new Uri(e.Url));
-                        }
+                        await Launcher.OpenAsync(new Uri(e.Url));
                     }
                 };
                 browser.Navigated += (object sender, WebNavigatedEventArgs e) =>
@@ -133,7 +130,7 @@ namespace WelroTro.Pages
         protected void ChangeOrientation(double width, double height)
         {
             // A square size counts as portrait.
-            bool isLandscape = width > height ? true : false;
+            bool isLandscape = width > height;
             if (isLandscape)
             {
                 if (Device.Idiom != TargetIdiom.Tablet && Device.RuntimePlatform == Device.iOS)
